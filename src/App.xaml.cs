@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DordaTia
+{
+    public partial class App : Application
+    {
+    }
+}
