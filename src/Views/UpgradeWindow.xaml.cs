@@ -369,6 +369,16 @@ namespace DordaTia.Views {
             }
         }
 
+        /// <summary>
+        /// The native flasher cannot be cancelled and reads fw.hex until it returns, so no close
+        /// path (close image, title bar) may close the window while the upgrade worker runs; the
+        /// Cancel button is disabled then for the same reason.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e) {
+            e.Cancel = this._upgradeWorker.IsBusy;
+            base.OnClosing(e);
+        }
+
         protected override void OnClosed(EventArgs e) {
             base.OnClosed(e);
 
