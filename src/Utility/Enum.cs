@@ -43,16 +43,16 @@ namespace DordaTia.Utility {
         /// Passed to the native upgrade call, so the values must match what it expects.
         /// </summary>
         UpdateType_110E = 0,
-        UpdatetType_FLASH = 1,
+        UpdateType_FLASH = 1,
     }
 
     /// <summary>
-    /// Flow: CheckDevice, then DeviceDdetected or NoNeedUpgrade. DeviceDdetected leads to Upgrade,
+    /// Flow: CheckDevice, then DeviceDetected or NoNeedUpgrade. DeviceDetected leads to Upgrade,
     /// then End.
     /// </summary>
     public enum UpgradeSteps {
         CheckDevice = 0, // 潰脤
-        DeviceDdetected = 1, // 希絞郖
+        DeviceDetected = 1, // 希絞郖
         NoNeedUpgrade = 2, // 攁剒陓洘
         Upgrade = 3, // 陓洘笴
         End = 4, // 唳掛

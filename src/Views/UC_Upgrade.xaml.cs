@@ -44,7 +44,7 @@ namespace DordaTia.Views {
                     break;
                 // An outdated device shows the running and bundled versions side by side.
                 // UpgradeWindow sets their text right after assigning this step.
-                case UpgradeSteps.DeviceDdetected:
+                case UpgradeSteps.DeviceDetected:
                     tb_prompt.Visibility = Visibility.Visible;
                     tb_prompt.Text = Resx.StrResource.updateRequired;
                     tb_updating.Visibility = Visibility.Hidden;

@@ -111,7 +111,7 @@ namespace DordaTia.Views {
                     break;
                 // The version fields are read from _updateInfo here, before it is replaced further
                 // down in this method.
-                case UpgradeSteps.DeviceDdetected:
+                case UpgradeSteps.DeviceDetected:
                     btn_Cancel.IsEnabled = true;
                     btn_Cancel.Visibility = Visibility.Visible;
                     btn_Update.IsEnabled = true;
@@ -312,7 +312,7 @@ namespace DordaTia.Views {
                 // Negative means the device is older than the bundled image. Equal or newer counts
                 // as up to date.
                 if (_updateInfo.DevSameVer < 0) {
-                    this._currentUpgradeSteps = UpgradeSteps.DeviceDdetected;
+                    this._currentUpgradeSteps = UpgradeSteps.DeviceDetected;
                 } else {
                     this._currentUpgradeSteps = UpgradeSteps.NoNeedUpgrade;
                 }
