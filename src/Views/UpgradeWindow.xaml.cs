@@ -516,10 +516,10 @@ namespace DordaTia.Views {
         private void UpgradeWorker_DoWork(object sender, DoWorkEventArgs e) {
             string strHexName = RecoverHex(true);
 
-            Result res1 = DeviceInterface.upgrade_firmware_process(Convert.ToUInt16(Common.Dev_VidPid.strVID, 16), Convert.ToUInt16(Common.Dev_VidPid.strPID, 16),
+            Result result = DeviceInterface.upgrade_firmware_process(Convert.ToUInt16(Common.Dev_VidPid.strVID, 16), Convert.ToUInt16(Common.Dev_VidPid.strPID, 16),
                                                                     strHexName, 2, UpdateType.UpdateType_110E);
-            if (res1 != Result.SUCCESS) {
-                e.Result = res1;
+            if (result != Result.SUCCESS) {
+                e.Result = result;
                 return;
             }
         }
